@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CampTentPlanner
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace CampTentPlanner
+{
+    public enum DraggableType
+    {
+        Tent,
+        Person,
+        SiteItem
+    }
+}

@@ -1,0 +1,12 @@
+namespace CampTentPlanner.Models
+{
+    public enum SiteItemType
+    {
+        MessTent,
+        StorageTent,
+        FlagPole,
+        Fire,
+        KitchenTent,
+        EventShelter,
+    }
+}

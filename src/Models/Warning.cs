@@ -1,0 +1,12 @@
+namespace CampTentPlanner.Models
+{
+    public enum WarningType
+    {
+        MixedGenderCampers,
+        CamperWithAdult,
+        CamperWithYoungLeader,
+        YoungLeaderWithInsufficientAdults,
+        UnallocatedPeople,
+        FoeConflict
+    }
+}
