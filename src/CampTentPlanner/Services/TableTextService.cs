@@ -23,6 +23,17 @@ public static class TableTextService
     public static string SimplifyWarning(string message, string tentName)
         => message.Replace(": " + tentName, "", StringComparison.OrdinalIgnoreCase);
 
+    public static string[] GetTentRow(Tent tent, IReadOnlyCollection<Person> peopleInTent, IReadOnlyCollection<ValidationWarning> tentWarnings) =>
+    [
+        tent.Name,
+        tent.GetTentTypeName(),
+        peopleInTent.Any() ? string.Join(", ", peopleInTent.Select(p => p.Name)) : "None",
+        GetTentSummary(peopleInTent),
+        tentWarnings.Any()
+            ? string.Join("; ", tentWarnings.Select(w => SimplifyWarning(w.Message, tent.Name)))
+            : "None"
+    ];
+
     public static string GetTentSummary(IReadOnlyCollection<Person> people)
     {
         if (!people.Any())

@@ -78,16 +78,7 @@ public partial class TablePreviewWindow : Window
             AddRow(
                 grid,
                 rowIndex,
-                new[]
-                {
-                    tent.Name,
-                    tent.GetTentTypeName(),
-                    peopleInTent.Any() ? string.Join(", ", peopleInTent.Select(p => p.Name)) : "None",
-                    TableTextService.GetTentSummary(peopleInTent),
-                    tentWarnings.Any()
-                        ? string.Join("; ", tentWarnings.Select(w => TableTextService.SimplifyWarning(w.Message, tent.Name)))
-                        : "None"
-                },
+                TableTextService.GetTentRow(tent, peopleInTent, tentWarnings),
                 rowBackground,
                 Brushes.Black,
                 false);
