@@ -672,8 +672,10 @@ namespace CampTentPlanner
         {
             var availableWidth = GetAvailableScrollViewerSize(CanvasScrollViewer.ActualWidth, CanvasScrollViewer.ViewportWidth);
             var availableHeight = GetAvailableScrollViewerSize(CanvasScrollViewer.ActualHeight, CanvasScrollViewer.ViewportHeight);
-            var contentRight = GetPlanningContentRight();
-            var contentBottom = GetPlanningContentBottom();
+            // The scroll bars are decided in zoomed units; the canvas's own size is set unzoomed.
+            var zoom = ZoomLevels[Math.Clamp((int)Math.Round(ZoomSlider.Value), 0, ZoomLevels.Length - 1)];
+            var contentRight = GetPlanningContentRight() * zoom;
+            var contentBottom = GetPlanningContentBottom() * zoom;
             var needsHorizontalScrollBar = false;
             var needsVerticalScrollBar = false;
 
@@ -701,8 +703,8 @@ namespace CampTentPlanner
             CanvasScrollViewer.HorizontalScrollBarVisibility = needsHorizontalScrollBar ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
             CanvasScrollViewer.VerticalScrollBarVisibility = needsVerticalScrollBar ? ScrollBarVisibility.Auto : ScrollBarVisibility.Disabled;
 
-            MainCanvas.Width = Math.Ceiling(needsHorizontalScrollBar ? contentRight + CanvasContentPadding : canvasViewportWidth);
-            MainCanvas.Height = Math.Ceiling(needsVerticalScrollBar ? contentBottom + CanvasContentPadding : canvasViewportHeight);
+            MainCanvas.Width = Math.Ceiling(needsHorizontalScrollBar ? contentRight + CanvasContentPadding : canvasViewportWidth) / zoom;
+            MainCanvas.Height = Math.Ceiling(needsVerticalScrollBar ? contentBottom + CanvasContentPadding : canvasViewportHeight) / zoom;
         }
 
         private static double GetAvailableScrollViewerSize(double actualSize, double viewportSize)
@@ -1406,6 +1408,7 @@ namespace CampTentPlanner
             var zoom = ZoomLevels[zoomIndex];
             MainCanvas.LayoutTransform = new ScaleTransform(zoom, zoom);
             ZoomLevelLabel.Text = $"{zoom:P0}";
+            ResizeCanvasToContent();
         }
 
         private void FitCanvasToScreen()
