@@ -1854,7 +1854,7 @@ namespace CampTentPlanner
             project.People.Remove(person);
             project.FriendLinks.RemoveAll(link => link.PersonAId == person.Id || link.PersonBId == person.Id);
             project.FoeLinks.RemoveAll(link => link.PersonAId == person.Id || link.PersonBId == person.Id);
-            project.FriendGroups.RemoveAll(group => group.PersonIds.Contains(person.Id));
+            project.FriendGroups.ForEach(group => group.PersonIds.Remove(person.Id));
             MarkDirty();
             RefreshUI();
         }

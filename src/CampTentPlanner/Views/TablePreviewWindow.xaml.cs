@@ -241,6 +241,7 @@ public partial class TablePreviewWindow : Window
         {
             TableContent.Width = originalWidth;
             TableContent.Height = originalHeight;
+            (VisualTreeHelper.GetParent(TableContent) as UIElement)?.InvalidateMeasure();
         }
     }
 
