@@ -203,8 +203,8 @@ namespace CampTentPlanner
                 {
                     var selectionBorder = new Border
                     {
-                        Width = 170,
-                        Height = 145,
+                        Width = GraphicsHelper.TentCardWidth,
+                        Height = GraphicsHelper.TentCardHeight,
                         BorderBrush = new SolidColorBrush(Color.FromRgb(66, 165, 245)),
                         BorderThickness = new Thickness(3),
                         CornerRadius = new CornerRadius(11),
@@ -725,7 +725,7 @@ namespace CampTentPlanner
         private double GetPlanningContentRight()
         {
             var tentContentRight = project.Tents.DefaultIfEmpty().Max(t => t is null ? 0 : t.X + GraphicsHelper.GetTentCardWidth(t));
-            var personContentRight = project.People.Where(p => p.TentId is not null).DefaultIfEmpty().Max(p => p is null ? 0 : p.X + 92);
+            var personContentRight = project.People.Where(p => p.TentId is not null).DefaultIfEmpty().Max(p => p is null ? 0 : p.X + GraphicsHelper.PersonCardWidth);
             var siteItemContentRight = project.SiteItems.DefaultIfEmpty().Max(s => s is null ? 0 : s.X + GraphicsHelper.GetSiteItemCardWidth(s));
             return Math.Max(Math.Max(tentContentRight, personContentRight), siteItemContentRight);
         }
@@ -733,7 +733,7 @@ namespace CampTentPlanner
         private double GetPlanningContentBottom()
         {
             var tentContentBottom = project.Tents.DefaultIfEmpty().Max(t => t is null ? 0 : t.Y + GraphicsHelper.GetTentCardHeight(t));
-            var personContentBottom = project.People.Where(p => p.TentId is not null).DefaultIfEmpty().Max(p => p is null ? 0 : p.Y + 84);
+            var personContentBottom = project.People.Where(p => p.TentId is not null).DefaultIfEmpty().Max(p => p is null ? 0 : p.Y + GraphicsHelper.PersonCardHeight);
             var siteItemContentBottom = project.SiteItems.DefaultIfEmpty().Max(s => s is null ? 0 : s.Y + GraphicsHelper.GetSiteItemCardHeight(s));
             return Math.Max(Math.Max(tentContentBottom, personContentBottom), siteItemContentBottom);
         }
@@ -788,13 +788,13 @@ namespace CampTentPlanner
                 slotsInRow = OccupantColumns;
             }
 
-            var rowWidth = slotsInRow * 92 + (slotsInRow - 1) * OccupantGap;
+            var rowWidth = slotsInRow * GraphicsHelper.PersonCardWidth + (slotsInRow - 1) * OccupantGap;
             var firstColumnLeft = tent.X + (GraphicsHelper.GetTentCardWidth(tent) - rowWidth) / 2;
-            var x = Math.Max(0, firstColumnLeft + column * (92 + OccupantGap));
+            var x = Math.Max(0, firstColumnLeft + column * (GraphicsHelper.PersonCardWidth + OccupantGap));
 
             var tentBottom = tent.Y + GraphicsHelper.GetTentCardHeight(tent);
-            var y = tentBottom + OccupantGap + row * (84 + OccupantGap);
-            return new Rect(x, y, 92, 84);
+            var y = tentBottom + OccupantGap + row * (GraphicsHelper.PersonCardHeight + OccupantGap);
+            return new Rect(x, y, GraphicsHelper.PersonCardWidth, GraphicsHelper.PersonCardHeight);
         }
 
         private static Point GetDefaultTentPosition(int index)
@@ -1060,23 +1060,23 @@ namespace CampTentPlanner
                 snappedX = dropPoint.X - offset.X;
                 snappedY = dropPoint.Y - offset.Y;
                 var tent = project.Tents.FirstOrDefault(t => t.Id == ((string)data.GetData(TentDataFormat)!).Split(',')[0]);
-                previewWidth = tent is null ? 170 : GraphicsHelper.GetTentCardWidth(tent);
-                previewHeight = tent is null ? 145 : GraphicsHelper.GetTentCardHeight(tent);
+                previewWidth = tent is null ? GraphicsHelper.TentCardWidth : GraphicsHelper.GetTentCardWidth(tent);
+                previewHeight = tent is null ? GraphicsHelper.TentCardHeight : GraphicsHelper.GetTentCardHeight(tent);
             }
             else if (data.GetDataPresent(SiteItemDataFormat))
             {
                 snappedX = dropPoint.X - offset.X;
                 snappedY = dropPoint.Y - offset.Y;
                 var siteItem = project.SiteItems.FirstOrDefault(s => s.Id == ((string)data.GetData(SiteItemDataFormat)!));
-                previewWidth = siteItem is null ? 92 : GraphicsHelper.GetSiteItemCardWidth(siteItem);
-                previewHeight = siteItem is null ? 90 : GraphicsHelper.GetSiteItemCardHeight(siteItem);
+                previewWidth = siteItem is null ? GraphicsHelper.SiteItemCardWidth : GraphicsHelper.GetSiteItemCardWidth(siteItem);
+                previewHeight = siteItem is null ? GraphicsHelper.SiteItemCardHeight : GraphicsHelper.GetSiteItemCardHeight(siteItem);
             }
             else if (data.GetDataPresent(PersonDataFormat))
             {
                 snappedX = dropPoint.X - offset.X;
                 snappedY = dropPoint.Y - offset.Y;
-                previewWidth = 92;
-                previewHeight = 84;
+                previewWidth = GraphicsHelper.PersonCardWidth;
+                previewHeight = GraphicsHelper.PersonCardHeight;
             }
             else
             {
@@ -1290,7 +1290,7 @@ namespace CampTentPlanner
 
             var targetPerson = project.People
                 .Where(p => p.TentId is not null)
-                .LastOrDefault(p => point.X >= p.X && point.X <= p.X + 92 && point.Y >= p.Y && point.Y <= p.Y + 84);
+                .LastOrDefault(p => point.X >= p.X && point.X <= p.X + GraphicsHelper.PersonCardWidth && point.Y >= p.Y && point.Y <= p.Y + GraphicsHelper.PersonCardHeight);
 
             if (targetPerson?.TentId is null)
             {

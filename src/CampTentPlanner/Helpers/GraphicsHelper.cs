@@ -582,7 +582,7 @@ public static class GraphicsHelper
     {
         return new Canvas
         {
-            Width = 92,
+            Width = SiteItemCardWidth,
             Height = 62,
             HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
             VerticalAlignment = System.Windows.VerticalAlignment.Top,
