@@ -762,8 +762,8 @@ namespace CampTentPlanner
         {
             for (var i = 0; i < project.Tents.Count; i++)
             {
-                var legacyX = 80 + ((i % 5) * LegacyTentPitchHorizontalSpacing);
-                var legacyY = 80 + ((i / 5) * LegacyTentPitchVerticalSpacing);
+                var legacyX = 80 + ((i % LegacyDefaultTentColumns) * LegacyTentPitchHorizontalSpacing);
+                var legacyY = 80 + ((i / LegacyDefaultTentColumns) * LegacyTentPitchVerticalSpacing);
                 if (!NearlyEqual(project.Tents[i].X, legacyX) || !NearlyEqual(project.Tents[i].Y, legacyY))
                 {
                     return false;
