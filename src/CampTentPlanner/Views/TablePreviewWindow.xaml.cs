@@ -33,7 +33,7 @@ public partial class TablePreviewWindow : Window
 
         TableContent.Children.Add(new TextBlock
         {
-            Text = project.Name + " - Tent allocation plan",
+            Text = $"{project.Name} - {TableTextService.PlanTitle}",
             FontSize = 22,
             FontWeight = FontWeights.Bold,
             Foreground = new SolidColorBrush(Color.FromRgb(46, 125, 50)),
@@ -226,7 +226,7 @@ public partial class TablePreviewWindow : Window
         {
             TableContent.Measure(new Size(printDialog.PrintableAreaWidth, double.PositiveInfinity));
             TableContent.Arrange(new Rect(new Point(0, 0), TableContent.DesiredSize));
-            printDialog.PrintVisual(TableContent, "Tent allocation plan");
+            printDialog.PrintVisual(TableContent, TableTextService.PlanTitle);
         }
         catch (Exception ex)
         {
