@@ -1143,8 +1143,7 @@ namespace CampTentPlanner
                     && sender is FrameworkElement element
                     && element.Tag is DragPayload { Type: DraggableType.Tent } payload)
                 {
-                    var targetTentId = payload.Id;
-                    MoveGroupToTent((string)e.Data.GetData(PersonDataFormat)!, targetTentId);
+                    MoveGroupToTent((string)e.Data.GetData(PersonDataFormat)!, payload.Id);
                 }
             }
             catch (Exception ex)
@@ -1216,8 +1215,7 @@ namespace CampTentPlanner
                     return;
                 }
 
-                var targetPersonId = payload.Id;
-                var targetPerson = project.People.FirstOrDefault(p => p.Id == targetPersonId);
+                var targetPerson = project.People.FirstOrDefault(p => p.Id == payload.Id);
                 var dragPersonId = (string)e.Data.GetData(PersonDataFormat)!;
 
                 if (targetPerson?.TentId is null)
@@ -2109,8 +2107,7 @@ namespace CampTentPlanner
             try
             {
                 var warnings = validationService.ValidateAllocation(project);
-                var layoutPdfExportService = new LayoutPdfExportService();
-                layoutPdfExportService.Export(project, warnings, dialog.FileName);
+                new LayoutPdfExportService().Export(project, warnings, dialog.FileName);
                 OfferOpenExportedPdf(dialog.FileName);
             }
             catch (Exception ex)

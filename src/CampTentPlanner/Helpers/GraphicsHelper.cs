@@ -173,7 +173,7 @@ public static class GraphicsHelper
 
         var icon = item.ItemType switch
         {
-            SiteItemType.MessTent => (UIElement)CreateMessTentIcon(),
+            SiteItemType.MessTent => CreateMessTentIcon(),
             SiteItemType.StorageTent => CreateStorageTentIcon(),
             SiteItemType.FlagPole => CreateFlagPoleIcon(),
             SiteItemType.Fire => CreateFireIcon(),
