@@ -2029,7 +2029,7 @@ namespace CampTentPlanner
                 Title = "Export to PDF",
                 Filter = "PDF Files (*.pdf)|*.pdf",
                 InitialDirectory = fileService.GetDefaultSaveDir(),
-                FileName = CampTentPlanner.Services.TableTextService.GetDefaultPdfFileName(project)
+                FileName = TableTextService.GetDefaultPdfFileName(project)
             };
 
             if (dialog.ShowDialog() != true)
@@ -2062,7 +2062,7 @@ namespace CampTentPlanner
                 Title = "Export Tent Tags to PDF",
                 Filter = "PDF Files (*.pdf)|*.pdf",
                 InitialDirectory = fileService.GetDefaultSaveDir(),
-                FileName = CampTentPlanner.Services.TableTextService.GetDefaultPdfFileName(project) + "_Tags"
+                FileName = TableTextService.GetDefaultPdfFileName(project) + "_Tags"
             };
 
             if (dialog.ShowDialog() != true)
@@ -2096,7 +2096,7 @@ namespace CampTentPlanner
                 DefaultExt = ".pdf",
                 AddExtension = true,
                 InitialDirectory = fileService.GetDefaultSaveDir(),
-                FileName = CampTentPlanner.Services.TableTextService.GetDefaultLayoutPdfFileName(project)
+                FileName = TableTextService.GetDefaultLayoutPdfFileName(project)
             };
 
             if (dialog.ShowDialog() != true)

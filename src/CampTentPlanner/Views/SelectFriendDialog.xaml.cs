@@ -11,7 +11,7 @@ public partial class SelectFriendDialog : Window
     public Person? Person1 { get; private set; }
     public Person? Person2 { get; private set; }
 
-    public SelectFriendDialog(System.Collections.Generic.List<Person> availablePeople)
+    public SelectFriendDialog(List<Person> availablePeople)
     {
         InitializeComponent();
 
